@@ -1,0 +1,34 @@
+using System.CodeDom.Compiler;
+using System.Configuration;
+using System.Runtime.CompilerServices;
+using System.Timers;
+using System.Windows;
+
+namespace CalriRa.UsbWrapper.Properties
+{
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "15.5.0.0")]
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static Settings defaultInstance;
+
+        public static Settings Default
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return defaultInstance;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Settings()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static Settings()
+        {
+            Settings.defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
+        }
+    }
+}
