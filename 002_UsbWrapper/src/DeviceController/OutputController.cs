@@ -240,6 +240,7 @@ namespace DeviceController
                 Enabled = false
             };
             this.timer.Elapsed += this.OnTimerElapsed;
+            this.devices = new List<DeviceModel.DeviceChannel>();
         }
 
         private bool blinkState;

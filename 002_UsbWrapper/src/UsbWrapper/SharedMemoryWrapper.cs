@@ -5,6 +5,40 @@ namespace UsbWrapper
     public partial class SharedMemoryWrapper : SharedMemoryInt32
     {
         /// <summary>
+        /// Maps the block that the other program writes, then polls its command slots every 100 ms,
+        /// well inside the controller's one-second tick.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public SharedMemoryWrapper()
+            : base("UsbWrapperSharedMemory", 1000)
+        {
+            this.controller = new DeviceController.OutputController();
+            this.syncRoot = new System.Collections.Queue();
+            this.InitialiseValues();
+            this.timer = new System.Timers.Timer(100.0);
+            this.timer.Elapsed += this.OnTimerElapsed;
+            this.timer.Enabled = true;
+        }
+
+        /// <summary>
+        /// Stops polling and waits for a scan under way before the devices are closed and the block
+        /// is unmapped.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.timer.Dispose();
+                lock (this.syncRoot)
+                {
+                    this.StopDevices();
+                }
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// Builds the change-tracking snapshot with one slot per shared integer; a mapping this
         /// process created is also zeroed so no stale command is read as new.
         /// </summary>
@@ -118,5 +152,6 @@ namespace UsbWrapper
         private readonly DeviceController.OutputController controller;
         private int[] lastValues;
         private readonly System.Collections.Queue syncRoot;
+        private readonly System.Timers.Timer timer;
     }
 }
