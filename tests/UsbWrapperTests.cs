@@ -63,6 +63,19 @@ namespace Tests
             WaitFor(() => other.Read(5) == 1);
         }
 
+        /// <summary>
+        /// Starts the wrapper, lets the other program turn the run switch on, then runs the test.
+        /// </summary>
+        private static void WhileRunning(Action<SharedMemoryInt32> test)
+        {
+            using (SharedMemoryWrapper wrapper = new SharedMemoryWrapper())
+            using (SharedMemoryInt32 other = new SharedMemoryInt32(BlockName, 1000))
+            {
+                Start(other);
+                test(other);
+            }
+        }
+
         [Fact]
         public void StartUpCreatesTheBlockAndPollsIt()
         {
@@ -94,75 +107,60 @@ namespace Tests
         [Fact]
         public void RunSwitchOpensAndClosesTheDevices()
         {
-            using (SharedMemoryWrapper wrapper = new SharedMemoryWrapper())
-            using (SharedMemoryInt32 other = new SharedMemoryInt32(BlockName, 1000))
+            WhileRunning(other =>
             {
-                Start(other);
                 Assert.Equal(new[] { 4711, 4712, 0 }, new[] { other.Read(100), other.Read(101), other.Read(102) });
                 other.Write(4, 0);
                 WaitFor(() => other.Read(5) == 0);
                 Assert.Contains("LINE00 closed\nLINE01 closed\n", File.ReadAllText(this.record));
-            }
+            });
         }
 
         [Fact]
         public void RunSwitchWithNoDeviceStillReportsRunning()
         {
             Environment.SetEnvironmentVariable("LIBAD4_DEVICES", "");
-            using (SharedMemoryWrapper wrapper = new SharedMemoryWrapper())
-            using (SharedMemoryInt32 other = new SharedMemoryInt32(BlockName, 1000))
-            {
-                Start(other);
-                Assert.Equal(0, other.Read(100));
-            }
+            WhileRunning(other => Assert.Equal(0, other.Read(100)));
         }
 
         [Fact]
         public void PrimaryOutputSwitchesLineOneToTwoThenOff()
         {
-            using (SharedMemoryWrapper wrapper = new SharedMemoryWrapper())
-            using (SharedMemoryInt32 other = new SharedMemoryInt32(BlockName, 1000))
+            WhileRunning(other =>
             {
-                Start(other);
                 Send(other, 23, 1);
                 this.WaitForRecord("LINE01 line 1 = 2", "LINE01 line 1 = 0");
-            }
+            });
         }
 
         [Fact]
         public void SecondaryOutputSwitchesLineOneToOneThenOff()
         {
-            using (SharedMemoryWrapper wrapper = new SharedMemoryWrapper())
-            using (SharedMemoryInt32 other = new SharedMemoryInt32(BlockName, 1000))
+            WhileRunning(other =>
             {
-                Start(other);
                 Send(other, 11, 1);
                 this.WaitForRecord("LINE00 line 1 = 1", "LINE00 line 1 = 0");
-            }
+            });
         }
 
         [Fact]
         public void LevelSetsLineTwo()
         {
-            using (SharedMemoryWrapper wrapper = new SharedMemoryWrapper())
-            using (SharedMemoryInt32 other = new SharedMemoryInt32(BlockName, 1000))
+            WhileRunning(other =>
             {
-                Start(other);
                 Send(other, 22, 5);
                 Assert.Contains("LINE01 line 2 = 5\n", File.ReadAllText(this.record));
-            }
+            });
         }
 
         [Fact]
         public void LineThreeBlinksWhileRunning()
         {
-            using (SharedMemoryWrapper wrapper = new SharedMemoryWrapper())
-            using (SharedMemoryInt32 other = new SharedMemoryInt32(BlockName, 1000))
+            WhileRunning(other =>
             {
-                Start(other);
                 this.WaitForRecord("LINE00 line 3 = 1", "LINE00 line 3 = 0");
                 Assert.Contains("LINE01 line 3 = 1\n", File.ReadAllText(this.record));
-            }
+            });
         }
 
         [Fact]

@@ -8,7 +8,6 @@ namespace UsbWrapper
         /// Maps the block that the other program writes, then polls its command slots every 100 ms,
         /// well inside the controller's one-second tick.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SharedMemoryWrapper()
             : base("UsbWrapperSharedMemory", 1000)
         {
