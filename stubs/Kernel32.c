@@ -6,6 +6,7 @@
  * holds any more is made anew, zero-filled, as on Windows.
  * Build: gcc -shared -fPIC -o libKernel32.so Kernel32.c
  */
+#include <errno.h>
 #include <fcntl.h>
 #include <stdint.h>
 #include <string.h>
@@ -61,6 +62,8 @@ intptr_t CreateFileMapping(intptr_t fileHandle, void *attributes, uint32_t prote
         lastError = ERROR_ALREADY_EXISTS;
     }
     flock(fd, LOCK_SH);
+    /* Under Mono, Marshal.GetLastWin32Error gives the errno that a SetLastError call left. */
+    errno = (int)lastError;
     return fd + 1;
 }
 

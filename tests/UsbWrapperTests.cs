@@ -144,12 +144,19 @@ namespace Tests
         }
 
         [Fact]
-        public void LevelSetsLineTwo()
+        public void LevelSetsLineTwoOfEachDevice()
         {
             WhileRunning(other =>
             {
+                Send(other, 12, 5);
                 Send(other, 22, 5);
                 Assert.Contains("LINE01 line 2 = 5\n", File.ReadAllText(this.record));
+                // After a restart the devices are at 0 again, so the same level is written anew.
+                other.Write(4, 0);
+                WaitFor(() => other.Read(5) == 0);
+                Start(other);
+                Send(other, 22, 5);
+                this.WaitForRecord("LINE01 closed", "LINE01 line 2 = 5");
             });
         }
 

@@ -11,7 +11,7 @@ namespace DeviceController
     /// </summary>
     internal class OutputController
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public void Start()
         {
             // A second Start closes the devices already open before searching again.
@@ -29,11 +29,11 @@ namespace DeviceController
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public void Stop()
         {
-            // Running is cleared before the timer stops so a tick already under way does not blink
-            // again.
+            // A tick and the commands take turns on this object; running is cleared so a tick that
+            // waited for Stop does not blink again.
             this.SetRunning(false);
             this.timer.Enabled = false;
             this.ResetOutputs();
@@ -81,7 +81,7 @@ namespace DeviceController
             return this.GetDevices();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public void SetPrimaryOutput(int index, bool on)
         {
             if (index >= this.GetDevices().Count)
@@ -100,7 +100,7 @@ namespace DeviceController
             this.primaryCountdown = (on ? 2 : 0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public void SetSecondaryOutput(int index, bool on)
         {
             if (index >= this.GetDevices().Count)
@@ -111,18 +111,17 @@ namespace DeviceController
             this.secondaryCountdown = (on ? 2 : 0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public void SetLevel(int index, int level)
         {
             if (index >= this.GetDevices().Count)
             {
                 return;
             }
-            // lastLevel is shared by all devices, so a level already sent to one device is skipped
-            // for the other.
-            if (this.lastLevel != level)
+            // Each device keeps the level last written to it, so only a change is written.
+            if (this.GetDevices()[index].GetState() != level)
             {
-                this.lastLevel = level;
+                this.GetDevices()[index].SetState(level);
                 this.SetLine(this.GetDevices()[index].GetHandle(), 2, level);
             }
         }
@@ -141,7 +140,7 @@ namespace DeviceController
             return devInfo.productId;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         private void OnTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             if (this.IsRunning())
@@ -246,7 +245,6 @@ namespace DeviceController
         private bool blinkState;
         private int primaryCountdown;
         private int secondaryCountdown;
-        private int lastLevel;
         private readonly System.Timers.Timer timer;
         private bool running;
         private List<DeviceModel.DeviceChannel> devices;

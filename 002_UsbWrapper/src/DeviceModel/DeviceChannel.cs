@@ -3,8 +3,8 @@ namespace DeviceModel
     using System.Runtime.CompilerServices;
 
     /// <summary>
-    /// Holds the product id and library handle of one opened device; state is kept but not read by
-    /// the controller.
+    /// Holds the product id and library handle of one opened device; state is the level last
+    /// written to its line 2, 0 when opened.
     /// </summary>
     internal class DeviceChannel
     {

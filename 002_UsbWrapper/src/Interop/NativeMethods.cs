@@ -28,7 +28,7 @@ namespace Interop
         /// <summary>
         /// maximumSizeHigh and maximumSizeLow together give the byte size of the mapping.
         /// </summary>
-        [DllImport("Kernel32", EntryPoint = "CreateFileMapping", CharSet = CharSet.Auto)]
+        [DllImport("Kernel32", EntryPoint = "CreateFileMapping", CharSet = CharSet.Auto, SetLastError = true)]
         public static extern IntPtr CreateFileMapping(IntPtr fileHandle, IntPtr attributes, uint protect, uint maximumSizeHigh, uint maximumSizeLow, string name);
 
         [DllImport("Kernel32", EntryPoint = "OpenFileMapping", CharSet = CharSet.Auto)]

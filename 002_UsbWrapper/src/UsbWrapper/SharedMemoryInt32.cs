@@ -178,17 +178,17 @@ namespace UsbWrapper
             this.mappingHandle = Interop.NativeMethods.CreateFileMapping(Interop.NativeMethods.InvalidHandleValue, System.IntPtr.Zero, 4, 0, (uint)(this.size * 4), this.sharedName);
             if (this.mappingHandle != System.IntPtr.Zero)
             {
+                // 0xb7 is ERROR_ALREADY_EXISTS, which CreateFileMapping sets when the name was
+                // already in use; the marshaller keeps it for this call, before MapViewOfFile.
+                if (System.Runtime.InteropServices.Marshal.GetLastWin32Error() == 0xb7)
+                {
+                    this.alreadyExisted = true;
+                }
                 // Access 6 asks for read and write; a length of 0 maps the whole object.
                 this.buffer = (int*)Interop.NativeMethods.MapViewOfFile(this.mappingHandle, 6, 0, 0, 0).ToPointer();
                 if (this.buffer == null)
                 {
                     throw new System.Exception("Failed to memory map shared memory in MapObject.");
-                }
-                // 0xb7 is ERROR_ALREADY_EXISTS, which CreateFileMapping sets when the name was
-                // already in use; the value is read after MapViewOfFile, which may replace it.
-                if (Interop.NativeMethods.GetLastError() == 0xb7)
-                {
-                    this.alreadyExisted = true;
                 }
                 this.initialised = true;
             }

@@ -65,57 +65,63 @@ namespace UsbWrapper
             {
                 return;
             }
-            // Only the first 100 integers are command slots; 100 to 109 hold device ids and are
-            // written by this class, not watched.
-            for (int index = 0; index < 100; index++)
+            try
             {
-                int value = base.Read(index);
-                if (this.lastValues[index] != value)
+                // Only the first 100 integers are command slots; 100 to 109 hold device ids and are
+                // written by this class, not watched.
+                for (int index = 0; index < 100; index++)
                 {
-                    // Slots 13 and 0x17 (23) are one-shot primary-output commands for device 0 and
-                    // device 1.
-                    if ((index == 13) || (index == 0x17))
+                    int value = base.Read(index);
+                    if (this.lastValues[index] != value)
                     {
-                        int primaryIndex = (index == 13) ? 0 : 1;
-                        this.controller.SetPrimaryOutput(primaryIndex, value != 0);
-                        // The slot is cleared and lastValues is left untouched, so writing the
-                        // same non-zero value again triggers the output again.
-                        base.Write(index, 0);
-                    }
-                    else if ((index == 11) || (index == 0x15))
-                    {
-                        int secondaryIndex = (index == 11) ? 0 : 1;
-                        this.controller.SetSecondaryOutput(secondaryIndex, value != 0);
-                        base.Write(index, 0);
-                    }
-                    else if ((index == 12) || (index == 0x16))
-                    {
-                        int channel = (index == 12) ? 0 : 1;
-                        this.controller.SetLevel(channel, value);
-                        base.Write(index, 0);
-                    }
-                    else
-                    {
-                        // Slot 4 is the run switch: exactly 1 starts, any other changed value
-                        // stops.
-                        if (index == 4)
+                        // Slots 13 and 0x17 (23) are one-shot primary-output commands for device 0 and
+                        // device 1.
+                        if ((index == 13) || (index == 0x17))
                         {
-                            if (value == 1)
-                            {
-                                this.StartDevices();
-                            }
-                            else
-                            {
-                                this.StopDevices();
-                            }
+                            int primaryIndex = (index == 13) ? 0 : 1;
+                            this.controller.SetPrimaryOutput(primaryIndex, value != 0);
+                            // The slot is cleared and lastValues is left untouched, so writing the
+                            // same non-zero value again triggers the output again.
+                            base.Write(index, 0);
                         }
-                        // Every other slot is only remembered, so each change acts once.
-                        this.lastValues[index] = value;
+                        else if ((index == 11) || (index == 0x15))
+                        {
+                            int secondaryIndex = (index == 11) ? 0 : 1;
+                            this.controller.SetSecondaryOutput(secondaryIndex, value != 0);
+                            base.Write(index, 0);
+                        }
+                        else if ((index == 12) || (index == 0x16))
+                        {
+                            int channel = (index == 12) ? 0 : 1;
+                            this.controller.SetLevel(channel, value);
+                            base.Write(index, 0);
+                        }
+                        else
+                        {
+                            // Slot 4 is the run switch: exactly 1 starts, any other changed value
+                            // stops.
+                            if (index == 4)
+                            {
+                                if (value == 1)
+                                {
+                                    this.StartDevices();
+                                }
+                                else
+                                {
+                                    this.StopDevices();
+                                }
+                            }
+                            // Every other slot is only remembered, so each change acts once.
+                            this.lastValues[index] = value;
+                        }
                     }
                 }
             }
-            // Any exception thrown above skips this Exit, and the lock stays held.
-            System.Threading.Monitor.Exit(this.syncRoot);
+            finally
+            {
+                // The lock is released even when a scan throws, so later ticks still scan.
+                System.Threading.Monitor.Exit(this.syncRoot);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
