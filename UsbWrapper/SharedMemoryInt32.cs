@@ -1,17 +1,13 @@
 using System;
 
-
 namespace UsbWrapper
 {
-    using System.Runtime.CompilerServices;
-
     /// <summary>
     /// Maps a named Win32 block of Size 32-bit integers that other processes can open by the same
     /// name; Read and Write index integers, not bytes.
     /// </summary>
     public class SharedMemoryInt32 : IDisposable
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public unsafe SharedMemoryInt32(string sharedName, int size)
         {
             this.mappingHandle = System.IntPtr.Zero;
@@ -39,7 +35,6 @@ namespace UsbWrapper
 
         public int Size
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.size;
@@ -48,7 +43,6 @@ namespace UsbWrapper
 
         public bool AlreadyExisted
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.alreadyExisted;
@@ -57,7 +51,6 @@ namespace UsbWrapper
 
         public bool Initialised
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.initialised;
@@ -68,7 +61,6 @@ namespace UsbWrapper
         /// Two objects with one name must share storage: the first creates it, the second opens it,
         /// and writes through one are read through the other.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool Test()
         {
             SharedMemoryInt32 first = new SharedMemoryInt32("MyFileMappingObject", 1000);
@@ -92,7 +84,6 @@ namespace UsbWrapper
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public unsafe void Clear()
         {
             // Clear and Write do nothing when no mapping exists, and Read then returns 0 instead
@@ -106,7 +97,6 @@ namespace UsbWrapper
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual unsafe int Read(int offset)
         {
             if (this.buffer == null)
@@ -122,7 +112,6 @@ namespace UsbWrapper
             return this.buffer[offset];
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual unsafe void Write(int offset, int data)
         {
             if (this.buffer != null)
@@ -135,14 +124,12 @@ namespace UsbWrapper
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
             this.Dispose(true);
             System.GC.SuppressFinalize(this);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Dispose(bool disposing)
         {
             // Guards repeated Dispose; the mapping is released only on an explicit Dispose.
@@ -157,7 +144,6 @@ namespace UsbWrapper
         /// Copies the four bytes of a float unchanged into an int so a float can be stored in a
         /// slot; 1.0f becomes 0x3F800000.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected static unsafe int FloatToInt32(float src)
         {
             byte* numPtr = (byte*)&src;
@@ -170,7 +156,6 @@ namespace UsbWrapper
             return num;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private unsafe void MapObject()
         {
             // InvalidHandleValue backs the block with the paging file; protect 4 is
@@ -194,7 +179,6 @@ namespace UsbWrapper
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private unsafe void UnmapObject()
         {
             // The handle is closed only when a view was mapped.

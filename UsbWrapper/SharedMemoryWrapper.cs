@@ -1,7 +1,5 @@
 namespace UsbWrapper
 {
-    using System.Runtime.CompilerServices;
-
     public partial class SharedMemoryWrapper : SharedMemoryInt32
     {
         /// <summary>
@@ -23,7 +21,6 @@ namespace UsbWrapper
         /// Stops polling and waits for a scan under way before the devices are closed and the block
         /// is unmapped.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing)
@@ -41,7 +38,6 @@ namespace UsbWrapper
         /// Builds the change-tracking snapshot with one slot per shared integer; a mapping this
         /// process created is also zeroed so no stale command is read as new.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitialiseValues()
         {
             // Without a mapping there is nothing to track, and lastValues stays null.
@@ -56,7 +52,6 @@ namespace UsbWrapper
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // A tick that finds the previous one still running skips its scan instead of queueing
@@ -124,7 +119,6 @@ namespace UsbWrapper
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartDevices()
         {
             // The ten id slots are cleared first so ids from an earlier run do not remain when
@@ -144,7 +138,6 @@ namespace UsbWrapper
             base.Write(5, 1);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void StopDevices()
         {
             if (this.controller.IsRunning())

@@ -11,7 +11,7 @@ namespace DeviceController
     /// </summary>
     internal class OutputController
     {
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Start()
         {
             // A second Start closes the devices already open before searching again.
@@ -29,7 +29,7 @@ namespace DeviceController
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Stop()
         {
             // A tick and the commands take turns on this object; running is cleared so a tick that
@@ -44,7 +44,6 @@ namespace DeviceController
             this.GetDevices().Clear();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ResetOutputs()
         {
             foreach (DeviceModel.DeviceChannel device in this.GetDevices())
@@ -58,7 +57,6 @@ namespace DeviceController
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private List<DeviceModel.DeviceChannel> OpenDevices()
         {
             this.SetDevices(new List<DeviceModel.DeviceChannel>());
@@ -81,7 +79,7 @@ namespace DeviceController
             return this.GetDevices();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SetPrimaryOutput(int index, bool on)
         {
             if (index >= this.GetDevices().Count)
@@ -100,7 +98,7 @@ namespace DeviceController
             this.primaryCountdown = (on ? 2 : 0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SetSecondaryOutput(int index, bool on)
         {
             if (index >= this.GetDevices().Count)
@@ -111,7 +109,7 @@ namespace DeviceController
             this.secondaryCountdown = (on ? 2 : 0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SetLevel(int index, int level)
         {
             if (index >= this.GetDevices().Count)
@@ -126,7 +124,6 @@ namespace DeviceController
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int ReadDeviceId(int handle)
         {
             Interop.NativeMethods.ProductInfo devInfo = new Interop.NativeMethods.ProductInfo
@@ -140,7 +137,7 @@ namespace DeviceController
             return devInfo.productId;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             if (this.IsRunning())
@@ -194,7 +191,6 @@ namespace DeviceController
         /// index is a device handle, not a list position; pins outside 1 to 3 are refused without
         /// touching the hardware.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool SetLine(int index, int pin, int level)
         {
             if ((pin <= 0) || (pin > 3))
@@ -208,25 +204,21 @@ namespace DeviceController
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsRunning()
         {
             return this.running;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetRunning(bool value)
         {
             this.running = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<DeviceModel.DeviceChannel> GetDevices()
         {
             return this.devices;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetDevices(List<DeviceModel.DeviceChannel> value)
         {
             this.devices = value;

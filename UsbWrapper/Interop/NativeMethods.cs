@@ -1,7 +1,6 @@
 namespace Interop
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
     internal class NativeMethods
@@ -66,7 +65,6 @@ namespace Interop
         [DllImport("Libad4.dll", EntryPoint = "ad_get_product_info", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, CharSet = CharSet.Auto, SetLastError = true)]
         public static extern int AdGetProductInfo(int handle, int id, [In, Out] ref ProductInfo info, int size);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool WindowExists(string windowName)
         {
             return (!FindWindow(null, windowName).Equals(IntPtr.Zero)? true : false);

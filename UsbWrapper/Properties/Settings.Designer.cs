@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using System.Configuration;
-using System.Runtime.CompilerServices;
 using System.Timers;
 using System.Windows;
 
@@ -13,19 +12,16 @@ namespace CalriRa.UsbWrapper.Properties
 
         public static Settings Default
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return defaultInstance;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Settings()
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static Settings()
         {
             Settings.defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
