@@ -188,10 +188,9 @@ namespace DeviceController
         }
 
         /// <summary>
-        /// index is a device handle, not a list position; pins outside 1 to 3 are refused without
-        /// touching the hardware.
+        /// handle comes from AdOpen; pins outside 1 to 3 are refused without touching the hardware.
         /// </summary>
-        private bool SetLine(int index, int pin, int level)
+        private bool SetLine(int handle, int pin, int level)
         {
             if ((pin <= 0) || (pin > 3))
             {
@@ -199,8 +198,8 @@ namespace DeviceController
             }
             int pinCfgBits = 0x3000000 | pin;
             // The pin is made an output on every write before its level is set.
-            Interop.NativeMethods.AdSetLineDirection(index, pinCfgBits, 0);
-            Interop.NativeMethods.AdDiscreteOut(index, pinCfgBits, 0, level);
+            Interop.NativeMethods.AdSetLineDirection(handle, pinCfgBits, 0);
+            Interop.NativeMethods.AdDiscreteOut(handle, pinCfgBits, 0, level);
             return true;
         }
 
