@@ -67,7 +67,7 @@ namespace Interop
 
         public static bool WindowExists(string windowName)
         {
-            return (!FindWindow(null, windowName).Equals(IntPtr.Zero)? true : false);
+            return FindWindow(null, windowName) != IntPtr.Zero;
         }
 
         static NativeMethods()
