@@ -69,9 +69,9 @@ namespace UsbWrapper
                     int value = base.Read(index);
                     if (this.lastValues[index] != value)
                     {
-                        // Slots 13 and 0x17 (23) are one-shot primary-output commands for device 0 and
+                        // Slots 13 and 23 are one-shot primary-output commands for device 0 and
                         // device 1.
-                        if ((index == 13) || (index == 0x17))
+                        if ((index == 13) || (index == 23))
                         {
                             int primaryIndex = (index == 13) ? 0 : 1;
                             this.controller.SetPrimaryOutput(primaryIndex, value != 0);
@@ -79,13 +79,13 @@ namespace UsbWrapper
                             // same non-zero value again triggers the output again.
                             base.Write(index, 0);
                         }
-                        else if ((index == 11) || (index == 0x15))
+                        else if ((index == 11) || (index == 21))
                         {
                             int secondaryIndex = (index == 11) ? 0 : 1;
                             this.controller.SetSecondaryOutput(secondaryIndex, value != 0);
                             base.Write(index, 0);
                         }
-                        else if ((index == 12) || (index == 0x16))
+                        else if ((index == 12) || (index == 22))
                         {
                             int channel = (index == 12) ? 0 : 1;
                             this.controller.SetLevel(channel, value);
