@@ -4,6 +4,10 @@ using System.Threading;
 using UsbWrapper;
 using Xunit;
 
+// A process that another test starts holds the stand-in's open blocks from its fork to its exec,
+// and a block then looks held by another program, so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
