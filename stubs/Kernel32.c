@@ -18,15 +18,8 @@
 #define ERROR_ALREADY_EXISTS 183
 #define MAX_VIEWS 64
 
-static __thread uint32_t lastError;
-
 /* The views mapped by MapViewOfFile, so that UnmapViewOfFile knows their length. */
 static struct { void *address; size_t length; } views[MAX_VIEWS];
-
-uint32_t GetLastError(void)
-{
-    return lastError;
-}
 
 /* Only a block with no file behind it is made: fileHandle, attributes and protect are not read. */
 intptr_t CreateFileMapping(intptr_t fileHandle, void *attributes, uint32_t protect, uint32_t sizeHigh,
@@ -46,6 +39,7 @@ intptr_t CreateFileMapping(intptr_t fileHandle, void *attributes, uint32_t prote
     {
         return 0;
     }
+    uint32_t lastError;
     if (flock(fd, LOCK_EX | LOCK_NB) == 0)
     {
         /* Nobody holds the block: it is new, or left behind by a process that has ended. */
